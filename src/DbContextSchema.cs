@@ -1,0 +1,15 @@
+/*
+ * Holds one fixed schema name that the event context and migrator read.
+ */
+namespace Brirelia.BuildingBlocks.DomainEvents.Store
+{
+    public class DbContextSchema : IDbContextSchema
+    {
+        public DbContextSchema(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+    }
+}
