@@ -2,9 +2,7 @@
  * Runs DomainEventMigrator through EF Core's SQL Server provider over the stand-in connection, and
  * scripts the migrations of the design-time factory's context.
  */
-using System.Linq;
 using Brirelia.BuildingBlocks.DomainEvents.Store.Stubs;
-using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Xunit;
