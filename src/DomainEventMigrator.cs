@@ -41,7 +41,7 @@ namespace Brirelia.BuildingBlocks.DomainEvents.Store
 
             // The schema is also passed to the context, so HasDefaultSchema puts the tables in the
             // same schema as the history table.
-            var dbContext = new DomainEventContext(optionsBuilder.Options, new DbContextSchema(_schema.Name));
+            using var dbContext = new DomainEventContext(optionsBuilder.Options, new DbContextSchema(_schema.Name));
 
             dbContext.Database.Migrate();
         }
