@@ -314,9 +314,8 @@ namespace Brirelia.BuildingBlocks.DomainEvents.Store
         Task<IDenormalizedDomainEvent> GetDenormalizedDomainEvent(
             Type eventType, object normalizedEvent)
         {
-            var getDenormalizerFor = "GetDenormalizerFor";
             var method = typeof(IDomainEventDenormalizerProvider)
-                .GetMethod(getDenormalizerFor);
+                .GetMethod("GetDenormalizerFor");
 
             var genericMethod = method.MakeGenericMethod(eventType);
 
@@ -324,12 +323,10 @@ namespace Brirelia.BuildingBlocks.DomainEvents.Store
 
             if (denormalizer != null)
             {
-                var denormalize = "Denormalize";
-
                 // The method is looked up by name on the denormalizer's runtime type, so that type
                 // must expose exactly one public Denormalize.
                 var denormalizeMethod = denormalizer.GetType()
-                    .GetMethod(denormalize);
+                    .GetMethod("Denormalize");
 
                 return denormalizeMethod.Invoke(denormalizer, new object[] { normalizedEvent }) as Task<IDenormalizedDomainEvent>;
             }
