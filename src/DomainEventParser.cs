@@ -212,9 +212,8 @@ namespace Brirelia.BuildingBlocks.DomainEvents.Store
                                         // value and keeps its Link, which makes a new entry carry
                                         // a link. Any DisplayFormat below is still applied to the
                                         // raw link object, not to the FileName.
-                                        if (originalValue is DomainEventPropertyLink)
+                                        if (originalValue is DomainEventPropertyLink propertyLink)
                                         {
-                                            var propertyLink = originalValue as DomainEventPropertyLink;
                                             value = propertyLink.FileName;
                                             link = propertyLink.Link;
                                         }
